@@ -1,0 +1,9 @@
+namespace Gallerel.CloudServer.Elements.Common
+{
+internal class HttpRequestTypes
+{
+	public HttpRequestTypes()
+	{
+	}
+}
+}
