@@ -278,10 +278,10 @@ namespace Gallerel.GaldeRel
             InvokeClearDataGridsDispatcher(x);
             InvokeUpdateStatusAsync(ConnectionStatusString, "Requesting Connection...");
 
-            con = new Connection(currentUserName, currentApiKey) { CurrentConnectionState = Connection.ConnectionState.Connecting };
+            con = new Connection(currentUserName, currentApiKey) { CurrentConnectionState = Connection.ConnectionState.AttemptingConnection };
             con = rwc.SetupCloudConnection(con);
 
-            if (con.CurrentConnectionState == Connection.ConnectionState.Connected_Newly_Established)
+            if (con.CurrentConnectionState == Connection.ConnectionState.ConnectionEstablished)
             {
                 EnsureInitAndPostRefreshLists(x);
                 StartRefreshTimer();
@@ -556,12 +556,12 @@ namespace Gallerel.GaldeRel
                             InvokeUpdateStatusAsync(LoggedInAsString, conInstance.UserName);
                             break;
                         }
-                    case Connection.ConnectionState.Connecting:  // In process of connecting
+                    case Connection.ConnectionState.AttemptingConnection:  // In process of connecting
                         {
                             InvokeUpdateStatusAsync(ConnectionStatusString, AttemptingToConnectString);
                             break;
                         }
-                    case Connection.ConnectionState.Connected_Newly_Established:  // Newly connected.. showing this status forces a refresh
+                    case Connection.ConnectionState.ConnectionEstablished:  // Newly connected.. showing this status forces a refresh
                         {
                             conInstance.CurrentConnectionState = Connection.ConnectionState.Connected;
                             connectionStatus = " Cloud Connection Established for: " + currentUserName + Environment.NewLine;
@@ -574,7 +574,7 @@ namespace Gallerel.GaldeRel
                             if (conInstance.ReturnStatusCode == HttpStatusCode.Unauthorized)
                             {
                                 connectionStatus = "Unable to Login.  Server Returns Unauthorized User." + Environment.NewLine + "Please correct the username and the ApiKey and try again.";
-                                conInstance.CurrentConnectionState = Connection.ConnectionState.Disconnected;
+                                conInstance.CurrentConnectionState = Connection.ConnectionState.DisConnected;
                                 InvokeUpdateStatusAsync(ConnectionStatusString, "Disconnected from Cloud Server");
                                 dataGridUpdateTimer = null;
                                 listTimer = null;
@@ -595,7 +595,7 @@ namespace Gallerel.GaldeRel
                             errorDetailsGrid.Visibility = Visibility.Visible;
                             break;
                         }
-                    case Connection.ConnectionState.Disconnected:
+                    case Connection.ConnectionState.DisConnected:
                         {
                             connectionStatus = "No connection to the GaldeRel Server" + Environment.NewLine + ConnectionStatusString + conInstance.ReturnStatusDescription + Environment.NewLine + "Please  login.";
                             lblErrorCode.Content = conInstance.ReturnStatusCode.ToString();
@@ -926,7 +926,7 @@ namespace Gallerel.GaldeRel
                 InvokeClearDataGridsDispatcher(x);
                 return;
             }
-            if (con.CurrentConnectionState != Connection.ConnectionState.Connected && con.CurrentConnectionState != Connection.ConnectionState.Connected_Newly_Established)
+            if (con.CurrentConnectionState != Connection.ConnectionState.Connected && con.CurrentConnectionState != Connection.ConnectionState.ConnectionEstablished)
             {
                 DisplayConnectionResponse(con);
                 this.Cursor = Cursors.Arrow;
@@ -939,7 +939,7 @@ namespace Gallerel.GaldeRel
             {
                 try
                 {
-                    if (con.CurrentConnectionState == Connection.ConnectionState.Connected_Newly_Established)
+                    if (con.CurrentConnectionState == Connection.ConnectionState.ConnectionEstablished)
                     {
                         DisplayConnectionResponse(con);
                     }

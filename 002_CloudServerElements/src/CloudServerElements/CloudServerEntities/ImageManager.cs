@@ -160,7 +160,7 @@ namespace Gallerel.CloudServer.Elements.CloudServerEntities
               {
 
                   //Let's increment our offset
-                  pagedRequest.ServerOffset = (pageLimits - 1) * counter;
+                  pagedRequest.ServerOffset = pageLimits * counter;
 
                   ds = rcm.DoWebRequest(
                                      con,

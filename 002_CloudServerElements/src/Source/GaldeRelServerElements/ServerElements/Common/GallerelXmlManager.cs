@@ -3,7 +3,6 @@ using System.Xml;
 using Gallerel.CloudServer.Elements;
 using Gallerel.CloudServer.Elements.Config;
 using Gallerel.CloudServer.Elements.CloudServerEntities;
-using Gallerel.CloudServer.Elements.Exceptions;
 
 
 

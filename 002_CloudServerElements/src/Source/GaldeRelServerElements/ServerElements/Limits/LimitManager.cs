@@ -7,7 +7,6 @@ using Gallerel.CloudServer;
 using Gallerel.CloudServer.Elements;
 using Gallerel.CloudServer.Elements.Config;
 using Gallerel.CloudServer.Elements.Common;
-using Gallerel.CloudServer.Elements.Exceptions;
 
 
 

@@ -7,8 +7,6 @@ using Gallerel.CloudServer;
 using Gallerel.CloudServer.Elements;
 using Gallerel.CloudServer.Elements.Config;
 using Gallerel.CloudServer.Elements.Common;
-using Gallerel.CloudServer.Elements.Utilities;
-using Gallerel.CloudServer.Elements.Exceptions;
 using Gallerel.CloudServer.Elements.CloudServerEntities;
 
 
