@@ -81,7 +81,7 @@ namespace GaldeRel.Tests
         }
 
         [Fact]
-        public void UnknownServerIsNotFound_UnknownTokenIsUnauthorized()
+        public void UnknownServerIsNotFound_UnknownTokenIsUnauthorized_NoAnswerIsFaulted()
         {
             Connection con = _cloud.Login(CloudFixture.ApiKey);
             GalleRelConnectionManager rcm = new GalleRelConnectionManager();
@@ -93,6 +93,11 @@ namespace GaldeRel.Tests
             con.AuthKey = "not-a-token";
             Assert.Null(rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.ListServers, null));
             Assert.Equal(HttpStatusCode.Unauthorized, con.ReturnStatusCode);
+
+            // nothing answers there
+            con.XServerManagementUrl = "http://127.0.0.1:1/servers.api.galderel.com/v1.0/1";
+            Assert.Null(rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.ListServers, null));
+            Assert.Equal(Connection.ConnectionState.Faulted, con.CurrentConnectionState);
         }
     }
 }
