@@ -391,11 +391,6 @@ namespace GaldeRelCloud
             int imageId = Number(parts[1]);
             if (!_images.ContainsKey(imageId))
                 return 404;
-            if (verb == "GET")
-            {
-                answer = new XElement(_images[imageId]);
-                return 200;
-            }
             if (verb != "DELETE")
                 return 405;
             _images.Remove(imageId);
