@@ -50,7 +50,12 @@ namespace GaldeRel.Tests
 
         public Server CreateServer(string name, int flavorId)
         {
-            Server aServer = new Server { Name = name, ImageId = 1, FlavorId = flavorId };
+            return CreateServer(new Server { Name = name, ImageId = 1, FlavorId = flavorId });
+        }
+
+        //the create answer loaded as the control loads it
+        public Server CreateServer(Server aServer)
+        {
             DataSet ds = SvrMan.CreateServer(Con, aServer);
             return SvrMan.LoadServerValues(ds.Tables["server"].Rows[0], Con, Flavors, Images);
         }

@@ -134,7 +134,7 @@ namespace GaldeRel.Tests
             Server newServer = new Server { Name = "meta-01", ImageId = 2, FlavorId = 3 };
             newServer.MetaDataList.Add(new GalleRelMetaData("role", "db"));
             newServer.MetaDataList.Add(new GalleRelMetaData("tier", "gold"));
-            Server made = _svrMan.LoadServerValues(_svrMan.CreateServer(_con, newServer).Tables["server"].Rows[0], _con, _cloud.Flavors, _cloud.Images);
+            Server made = _cloud.CreateServer(newServer);
 
             Assert.False(string.IsNullOrEmpty(made.AdminPass));
             DataTable meta = _svrMan.GetSpecificServerDetail(_con, made).Tables["meta"];
@@ -145,7 +145,7 @@ namespace GaldeRel.Tests
             SharedIPGroup sig = _ipMan.CreateSharedIPGroup(_con, new Server { Id = first.Id, SharedIPGroupName = "front" });
             Server joined = new Server { Name = "grp-second", ImageId = 1, FlavorId = 3, Id = sig.servers[0], SharedIPGroupId = sig.Id };
             joined.PublicIPAddress.Add(first.FirstPublicIPAddress);
-            joined = _svrMan.LoadServerValues(_svrMan.CreateServer(_con, joined).Tables["server"].Rows[0], _con, _cloud.Flavors, _cloud.Images);
+            joined = _cloud.CreateServer(joined);
 
             Assert.Equal(first.FirstPublicIPAddress, joined.FirstPublicIPAddress);
             joined.SharedIPGroupId = sig.Id;
