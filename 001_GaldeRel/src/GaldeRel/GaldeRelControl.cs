@@ -1372,7 +1372,7 @@ namespace Gallerel.GaldeRel
 
         private void btnNextReboot_Click(object sender, RoutedEventArgs e)
         {
-            if (dgServersMain.SelectedItems.Count == 0 || dgServersMain.SelectedIndex == dgServersMain.Items.Count-1)
+            if (dgServersMain.SelectedItems.Count == 0)
             {
                 string m = "Nothing selected for this action.";
                 MessageBox.Show(m, "Nothing selected", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -1541,7 +1541,6 @@ namespace Gallerel.GaldeRel
                 SharedIPGroup sig = ipGroups.Find(m => m.Name.Equals(cmbSelectIPGroupComboBox.SelectedItem.ToString()));
                 if (sig != null)
                 {
-                    newServer.Id = sig.servers[0];
                     newServer.SharedIPGroupId = sig.Id;
                     newServer.SharedIPGroupName = sig.Name;
                     if (string.IsNullOrEmpty (sig.SharedIpGroup_IPAddress))
@@ -1557,6 +1556,7 @@ namespace Gallerel.GaldeRel
                     }
                     else
                     {
+                        newServer.Id = sig.servers[0];
                         if (newServer.PublicIPAddress == null)
                         {
                             newServer.PublicIPAddress = new List<string>();
@@ -1689,7 +1689,7 @@ namespace Gallerel.GaldeRel
 
         private void DeleteMain_Click(object sender, RoutedEventArgs e)
         {
-            if (dgServersMain.SelectedItems.Count == 0 || dgServersMain.SelectedIndex == dgServersMain.Items.Count-1)
+            if (dgServersMain.SelectedItems.Count == 0)
             {
                 string m = "Nothing to Delete.";
                 MessageBox.Show(m, "Nothing to Delete", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -2116,7 +2116,7 @@ namespace Gallerel.GaldeRel
         }
         private void DeleteIPGroupMain_Click(object sender, RoutedEventArgs e)
         {
-            if (dgIPGroups.SelectedItems.Count == 0 || dgIPGroups.SelectedIndex == dgIPGroups.Items.Count - 1)
+            if (dgIPGroups.SelectedItems.Count == 0)
             {
                 string m = "Nothing selected for this action.";
                 MessageBox.Show(m, "Nothing selected", MessageBoxButton.OK, MessageBoxImage.Information);
