@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Net;
 using Gallerel.CloudServer.Elements.Common;
 using Gallerel.CloudServer.Elements.CloudServerEntities;
 using Gallerel.CloudServer.Elements.Config;
@@ -62,7 +61,7 @@ namespace Gallerel.Example
             newServer.FlavorId = Convert.ToInt32(flavors.Find(f => Convert.ToInt32(f.Ram) >= 1024).Id);
             newServer.MetaDataList.Add(new GalleRelMetaData("purpose", "example"));
             DataSet created = svrMan.CreateServer(con, newServer);
-            if (con.ReturnStatusCode != HttpStatusCode.OK)
+            if (created == null)
             {
                 Console.WriteLine("Create server failed: " + (int)con.ReturnStatusCode + " " + con.ReturnStatusDescription);
                 return 1;

@@ -292,15 +292,16 @@ namespace GaldeRel.Tests
         public void LimitManagerReadsRateAndAbsoluteTables()
         {
             DataSet ds = new DataSet();
-            ds.ReadXml(new System.IO.StringReader("<limitsInfo><rate_limits verb=\"POST\" URI=\"/servers\" unit=\"DAY\" remaining=\"7\"/>"
-                                                 + "<limits value=\"50\"/><absolute_limits name=\"maxTotalRAMSize\" value=\"51200\"/></limitsInfo>"));
+            ds.ReadXml(new System.IO.StringReader("<limitsInfo><rate_limits verb=\"POST\" URI=\"/servers\" unit=\"DAY\" remaining=\"7\"><limits value=\"50\"/></rate_limits>"
+                                                 + "<rate_limits verb=\"PUT\"><limits value=\"10\"/></rate_limits><absolute_limits name=\"maxTotalRAMSize\" value=\"51200\"/></limitsInfo>"));
             LimitManager limitMan = new LimitManager();
 
-            CloudServerRateLimit rate = limitMan.GetServerRateLimits(_con, ds).Single();
-            Assert.Equal("POST", rate.Verb);
-            Assert.Equal("/servers", rate.URI);
-            Assert.Equal("7", rate.Remaining);
-            Assert.Equal("50", rate.Value);
+            List<CloudServerRateLimit> rates = limitMan.GetServerRateLimits(_con, ds);
+            Assert.Equal("POST", rates[0].Verb);
+            Assert.Equal("/servers", rates[0].URI);
+            Assert.Equal("7", rates[0].Remaining);
+            // each rate limit keeps its own limit row's value
+            Assert.Equal(new[] { "50", "10" }, rates.Select(r => r.Value));
             CloudServerAbsoluteLimit absolute = limitMan.GetServerAbsoluteLimits(_con, ds).Single();
             Assert.Equal("maxTotalRAMSize", absolute.Name);
             Assert.Equal("51200", absolute.Value);
@@ -313,13 +314,13 @@ namespace GaldeRel.Tests
             userManager.SaveUserAccountsToStorage(new List<UserAccount>
             {
                 new UserAccount(true, "Main", "alice", "key-a"),
-                new UserAccount(true, "Spare", "bob", "key-b")
+                new UserAccount(false, "Spare", "bob", "key-b")
             });
 
             List<UserAccount> restored = userManager.RestoreUserAccountsFromStorage();
 
-            Assert.Equal(new[] { "Main alice key-a", "Spare bob key-b" },
-                         restored.Select(a => a.AccountName + " " + a.UserName + " " + a.ApiKey));
+            Assert.Equal(new[] { "True Main alice key-a", "False Spare bob key-b" },
+                         restored.Select(a => a.AccountIsActive + " " + a.AccountName + " " + a.UserName + " " + a.ApiKey));
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System.IO;
 using System.Net;
+using System.Xml;
 using Gallerel.CloudServer.Elements.Common;
 using Gallerel.CloudServer.Elements.CloudServerEntities;
 using Xunit;
@@ -48,6 +50,13 @@ namespace GaldeRel.Tests
             Assert.Equal("web|2|3|9", string.Join("|", Attr(create, "name"), Attr(create, "imageId"), Attr(create, "flavorId"), Attr(create, "sharedIpGroupId")));
             Assert.Equal("db", create.MainXmlDocument.DocumentElement["metadata"]["meta"].InnerText);
             Assert.Equal("role", create.MainXmlDocument.DocumentElement["metadata"]["meta"].GetAttribute("key"));
+            // the body can be written by any XmlWriter, with no empty namespace on the children
+            StringWriter written = new StringWriter();
+            using (XmlWriter writer = XmlWriter.Create(written))
+            {
+                create.MainXmlDocument.WriteTo(writer);
+            }
+            Assert.DoesNotContain("xmlns=\"\"", written.ToString());
 
             Assert.Equal("HARD", Attr(Reboot(CloudServerRequests.CloudServerRequestTypes.RebootServerHard), "type"));
             Assert.Equal("SOFT", Attr(Reboot(CloudServerRequests.CloudServerRequestTypes.RebootServerSoft), "type"));

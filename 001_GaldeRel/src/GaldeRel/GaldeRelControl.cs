@@ -40,7 +40,7 @@ namespace Gallerel.GaldeRel
             APILimitsList
         }
 
-        static bool galdeRelControlLoadCompleted = false;
+        private bool galdeRelControlLoadCompleted = false;
         static bool eventInitDone = false;
         static ManualResetEvent[] refreshEvents = new ManualResetEvent[numThreads];
         static ManualResetEvent connectionEvent = new ManualResetEvent(true);
@@ -272,8 +272,7 @@ namespace Gallerel.GaldeRel
         /// <param name="x">An object that does nothing</param>
         private void ExecuteCloudConnectionAsync(object x)
         {
-            listTimer = null;
-            dataGridUpdateTimer = null;
+            StopRefreshTimer();
 
             InvokeClearDataGridsDispatcher(x);
             InvokeUpdateStatusAsync(ConnectionStatusString, "Requesting Connection...");
@@ -576,8 +575,7 @@ namespace Gallerel.GaldeRel
                                 connectionStatus = "Unable to Login.  Server Returns Unauthorized User." + Environment.NewLine + "Please correct the username and the ApiKey and try again.";
                                 conInstance.CurrentConnectionState = Connection.ConnectionState.DisConnected;
                                 InvokeUpdateStatusAsync(ConnectionStatusString, "Disconnected from Cloud Server");
-                                dataGridUpdateTimer = null;
-                                listTimer = null;
+                                StopRefreshTimer();
                             }
                             else
                             {
@@ -602,8 +600,7 @@ namespace Gallerel.GaldeRel
                             lblErrorDescription.Content = connectionStatus;
                             errorDetailsGrid.Visibility = Visibility.Visible;
                             InvokeUpdateStatusAsync(ConnectionStatusString, "Disconnected from Cloud Server.");
-                            dataGridUpdateTimer = null;
-                            listTimer = null;
+                            StopRefreshTimer();
                             break;
                         }
                     case Connection.ConnectionState.Faulted:
@@ -613,8 +610,7 @@ namespace Gallerel.GaldeRel
                             lblErrorDescription.Content = connectionStatus;
 
                             InvokeUpdateStatusAsync(ConnectionStatusString, "Attempting to Reset connection....");
-                            dataGridUpdateTimer = null;
-                            listTimer = null;
+                            StopRefreshTimer();
 
                             PostCloudConnectionAttempt();
                             break;
@@ -632,6 +628,17 @@ namespace Gallerel.GaldeRel
         {
             listTimer = new System.Threading.Timer(RefreshIPGroupsImagesAndServerListsAsync, null, 0, listTimer_interval);
             dataGridUpdateTimer = new System.Threading.Timer(InvokeDataGridUpdates, null, 0, dgTimer_interval);
+        }
+
+        /// <summary>
+        ///     Stops both refresh timers; StartRefreshTimer starts them again
+        /// </summary>
+        private void StopRefreshTimer()
+        {
+            listTimer?.Dispose();
+            dataGridUpdateTimer?.Dispose();
+            listTimer = null;
+            dataGridUpdateTimer = null;
         }
         
 
@@ -740,16 +747,17 @@ namespace Gallerel.GaldeRel
             GallerelImage rsImg;
             lock (dsImagesLock)
             {
-                GalleRelImages.Clear();
+                List<GallerelImage> tmpImages = new List<GallerelImage>();
 
                 foreach (DataRow image in dsImages.Tables["image"].Rows)
                 {
                     rsImg = imgMan.LoadImageValues(image);
                     if (rsImg.Name.Contains("Windows") || !string.IsNullOrEmpty(rsImg.Created))
                     {
-                        GalleRelImages.Add(rsImg);
+                        tmpImages.Add(rsImg);
                     }
                 }
+                GalleRelImages = tmpImages;
             }
         }
 
@@ -803,7 +811,6 @@ namespace Gallerel.GaldeRel
             }
             lock (serversListLock)
             {
-                ServerList.Clear();
                 ServerList = tmpList2KeepForTheCurrentCloudAccount;
             }
         }
@@ -921,8 +928,7 @@ namespace Gallerel.GaldeRel
                 this.Cursor = Cursors.Arrow;
                 InvokeUpdateStatusAsync(ConnectionStatusString, "No Connection to Cloud Server");
                 refreshInProgress = false;
-                dataGridUpdateTimer = null;
-                listTimer = null;
+                StopRefreshTimer();
                 InvokeClearDataGridsDispatcher(x);
                 return;
             }
@@ -931,8 +937,7 @@ namespace Gallerel.GaldeRel
                 DisplayConnectionResponse(con);
                 this.Cursor = Cursors.Arrow;
                 refreshInProgress = false;
-                dataGridUpdateTimer = null;
-                listTimer = null;
+                StopRefreshTimer();
                 InvokeClearDataGridsDispatcher(x);
             }
             else
@@ -1030,8 +1035,7 @@ namespace Gallerel.GaldeRel
             userRequestedIPGroupsRefresh = true;
             userRequestedServersRefresh = true;
 
-            listTimer = null;
-            dataGridUpdateTimer = null;
+            StopRefreshTimer();
 
             if (con != null && con.CurrentConnectionState == Connection.ConnectionState.Connected)
             {
@@ -1090,6 +1094,11 @@ namespace Gallerel.GaldeRel
 
         private void btnServerDetails_Click(object sender, RoutedEventArgs e)
         {
+            if (dgServersMain.SelectedItem == null)
+            {
+                MessageBox.Show("No Server Selected.", "Nothing selected", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
             ServerDetailsGrid.DataContext = dgServersMain.SelectedItem;
 
             lstBoxImageList.DataContext = GalleRelImages;
@@ -1141,6 +1150,11 @@ namespace Gallerel.GaldeRel
 
         private void btnServerRebuild_Click(object sender, RoutedEventArgs e)
         {
+            if (dgServersMain.SelectedItem == null)
+            {
+                MessageBox.Show("No Server Selected.", "Nothing selected", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
             server2Modify = (Server)dgServersMain.SelectedItem;
             lblServNameRebuild.DataContext = server2Modify;
             lstBoxRebuildImages.DataContext = GalleRelImages;
@@ -1213,6 +1227,11 @@ namespace Gallerel.GaldeRel
 
         private void btnServerRename_Click(object sender, RoutedEventArgs e)
         {
+            if (dgServersMain.SelectedItem == null)
+            {
+                MessageBox.Show("No Server Selected.", "Nothing selected", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
             server2Modify = (Server)dgServersMain.SelectedItem;
             lblServNameRename.Content = server2Modify.Name;
             RenameServerGrid.Visibility = Visibility.Visible;
@@ -1360,6 +1379,11 @@ namespace Gallerel.GaldeRel
 
         private void btnServerPW_Click(object sender, RoutedEventArgs e)
         {
+            if (dgServersMain.SelectedItem == null)
+            {
+                MessageBox.Show("No Server Selected.", "Nothing selected", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
             server2Modify = (Server)dgServersMain.SelectedItem;
             lblServNamePassword.Content = server2Modify.Name;
             lblOldPassword.Content = server2Modify.AdminPass;
@@ -1438,6 +1462,7 @@ namespace Gallerel.GaldeRel
                     DisplayConnectionResponse(con);
                     failed = failed + "Not Rebooted: " + s.Name + Environment.NewLine;
                     failure = true;
+                    continue;
                 }
                 rslt = rslt + "Reboot Sequence Initiated: " + s.Name + Environment.NewLine;
             }
@@ -1742,6 +1767,7 @@ namespace Gallerel.GaldeRel
                     DisplayConnectionResponse(con);
                     failed = failed + "Not Deleted: " + s.Name + Environment.NewLine;
                     failure = true;
+                    continue;
                 }
                 rslt = rslt + "Deleted: " + s.Name + Environment.NewLine;
                 ServerList.Remove(s);
@@ -1994,7 +2020,7 @@ namespace Gallerel.GaldeRel
 
         private bool Connected()
         {
-            if (con.CurrentConnectionState != Connection.ConnectionState.Connected ||
+            if (con == null || con.CurrentConnectionState != Connection.ConnectionState.Connected ||
                 refreshInProgress)
             {
                 string m = "Unable to perform requested action at this time." + Environment.NewLine + "Please try again later.";
@@ -2049,6 +2075,11 @@ namespace Gallerel.GaldeRel
             StringBuilder sb = new StringBuilder("Servers Sharing this IP Group:" + Environment.NewLine);
             
             SharedIPGroup sig = (SharedIPGroup)dgIPGroups.SelectedItem;
+            if (sig == null)
+            {
+                MessageBox.Show("No IP Group Selected.", "Nothing selected", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
             lblIPGroupNameServList.Content = "IP Group: " + sig.Name;
             
             string sl_results = "";
@@ -2060,7 +2091,7 @@ namespace Gallerel.GaldeRel
             {
                 foreach (int svrId in sig.servers)
                 {
-                    sb.Append(ServerList.Find(m => m.Id == svrId).Name + Environment.NewLine);
+                    sb.Append((ServerList.Find(m => m.Id == svrId)?.Name ?? svrId.ToString()) + Environment.NewLine);
                 }
                 sl_results = sb.ToString();
             }
@@ -2085,7 +2116,7 @@ namespace Gallerel.GaldeRel
             }
 
             this.Cursor = Cursors.Wait;
-            bool result = false;
+            bool result = true;
             foreach (SharedIPGroup sg in ipGroups2Delete)
             {
                 Server svr = new Server();
@@ -2093,7 +2124,7 @@ namespace Gallerel.GaldeRel
                 this.Cursor = Cursors.Wait;
                 lock (disAllowAsyncTransactionsLock)
                 {
-                    result = sharedIpManager.DeleteSharedIPGroup(con, svr);
+                    result = sharedIpManager.DeleteSharedIPGroup(con, svr) && result;
                 }
             }
             InvokePostRefreshListsAsync(CloudServerListTypes.SharedIPGroupList);
@@ -2192,6 +2223,7 @@ namespace Gallerel.GaldeRel
                     DisplayConnectionResponse(con);
                     failed = failed + "Not Deleted: " + img.Name + Environment.NewLine;
                     failure = true;
+                    continue;
                 }
                 rslt = rslt + "Deleted: " + img.Name + Environment.NewLine;
             }

@@ -67,9 +67,12 @@ namespace Gallerel.CloudServer.Elements.Config
             {
                 ExtractRateLimits(cltrow);
             }
-            foreach (DataRow cltrow in rtnDS.Tables["absolute"].Rows)
+            if (rtnDS.Tables.Contains("absolute"))
             {
-                ExtractAbsoluteLimits(cltrow);
+                foreach (DataRow cltrow in rtnDS.Tables["absolute"].Rows)
+                {
+                    ExtractAbsoluteLimits(cltrow);
+                }
             }
             limitsListsValid = absoluteLimitsListValid && rateLimitsListValid;
         }

@@ -27,7 +27,7 @@ namespace Gallerel.GaldeRelServers.UserInfo
             foreach (string s in stMan.ReadFileContents())
             {
                 splitter = s.Split(',');
-                workList.Add(new UserAccount(true, splitter[1].Trim(), splitter[2].Trim(), splitter[3].Trim()));
+                workList.Add(new UserAccount(Convert.ToBoolean(splitter[0].Trim()), splitter[1].Trim(), splitter[2].Trim(), splitter[3].Trim()));
             }
             stMan.CloseISOFile();
             return workList;

@@ -30,7 +30,7 @@ namespace Gallerel.CloudServer.Elements.Common
                     * names = 8-16 letter 
                     * password Start with one upper one lower and end with one number.  Total length = 10 letters
                     * */
-                    if (sID.Equals(null))
+                    if (sID == 0)
                         return "Missing ID";
                     else
                         return "/servers/" + sID.ToString() + "/action";
@@ -50,7 +50,7 @@ namespace Gallerel.CloudServer.Elements.Common
                 case CloudServerRequests.CloudServerRequestTypes.DeleteServer:
                 case CloudServerRequests.CloudServerRequestTypes.ChangeServerPassword:
                     int sID2 = aServer.Id;
-                    if (sID2.Equals(null))
+                    if (sID2 == 0)
                         return "Missing ID";
                     else
                         return "/servers/" + sID2.ToString();
@@ -68,7 +68,7 @@ namespace Gallerel.CloudServer.Elements.Common
                     return "/servers" + ".xml" + "?now=" + System.DateTime.Now.Millisecond.ToString();
                 case CloudServerRequests.CloudServerRequestTypes.GetSpecificServerDetail:
                     int aId = aServer.Id;
-                    if (aId.Equals(null)) //is the ID set?
+                    if (aId == 0) //is the ID set?
                         return "Missing ID";
                     else
                         return "/servers/" + aId.ToString() + ".xml" + "?now=" + System.DateTime.Now.Millisecond.ToString();
@@ -91,7 +91,7 @@ namespace Gallerel.CloudServer.Elements.Common
                             "&now=" + System.DateTime.Now.Millisecond.ToString();
                 case CloudServerRequests.CloudServerRequestTypes.DeleteImage:
                     int imageid = aServer.ImageId;
-                    if (imageid.Equals(null)) //is the ID set?
+                    if (imageid == 0) //is the ID set?
                         return "Missing ID";
                     else
                         return "/images/" + imageid.ToString();

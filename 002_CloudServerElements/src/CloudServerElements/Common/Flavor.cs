@@ -10,7 +10,7 @@ namespace Gallerel.CloudServer.Elements.CloudServerEntities
         //used for filling list boxes
         public string Flavor2Text 
         {
-            get { return Name + " RAM " + Disk + "GB Storage"; }
+            get { return Name + " RAM " + Ram + "MB " + Disk + "GB Storage"; }
             set { }
         }
 

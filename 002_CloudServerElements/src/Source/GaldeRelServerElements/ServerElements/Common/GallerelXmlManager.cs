@@ -146,7 +146,7 @@ public class CreateXMLDocument
 
     private void AddElement(string elementName)
     {
-        rootElement = MainXmlDocument.CreateElement(elementName);
+        rootElement = MainXmlDocument.CreateElement(elementName, GaldeRelURL);
         MainXmlDocument.AppendChild(rootElement);
     }
 
@@ -159,7 +159,7 @@ public class CreateXMLDocument
 
     private void AddMetaKey(string metaKey2Add, string metaValue2Add)
     {
-        XmlElement  meta = MainXmlDocument.CreateElement("meta");
+        XmlElement  meta = MainXmlDocument.CreateElement("meta", GaldeRelURL);
         meta.InnerText = metaValue2Add;
         metadata.AppendChild(meta);
 
@@ -170,13 +170,13 @@ public class CreateXMLDocument
 
     private void AddMetaDataSubElement()
     {
-        metadata = MainXmlDocument.CreateElement("metadata");
+        metadata = MainXmlDocument.CreateElement("metadata", GaldeRelURL);
         rootElement.AppendChild(metadata);
     }
         
     private void AddServerSubElement(string idValue2Add)
     {
-        serverElement = MainXmlDocument.CreateElement("server");
+        serverElement = MainXmlDocument.CreateElement("server", GaldeRelURL);
         rootElement.AppendChild(serverElement);
 
         XmlAttribute att = MainXmlDocument.CreateAttribute("id");

@@ -42,7 +42,7 @@ public class LimitManager : ILimitManager
         {
             curLimit = new CloudServerRateLimit(curRateRow);
 
-            limitRows = dsLimits.Tables["limits"].Select();
+            limitRows = curRateRow.GetChildRows("rate_limits_limits");
             if(limitRows.Length > 0)
             {
                 foreach(DataRow curLimitRow in limitRows)
