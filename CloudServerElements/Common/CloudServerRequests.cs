@@ -177,7 +177,7 @@ namespace Gallerel.CloudServer.Elements.Common
 
                 ShareNoConfigureIPGroupToServer,        //X-Shared-Config:/servers/{serverid}/ips/public/{ip_address}GroupId
                 ShareAndConfigureIPGroupToServer,        //X-Shared-Config:/servers/{serverid}/ips/public/{ip_address}GroupId
-                UnShareIPGroupFromServer,                  //X-Shared-Config:/servers/{serverid}/ips/public/{ip_address}     Done!
+                UnShareIPGroupFromServer,                  //X-Shared-Config:/servers/{serverid}/ips/public/{ip_address}
                 
                 ListFlavors,     //same as below...    //GET:/flavors - gets all of our flavor info
                 ListFlavorsDetails,     //GET:/flavors - gets all of our flavor detail info

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GaldeRel.Tests
 {
-    // The rules the jobs rest on: request URLs, request bodies and the error paths of DoWebRequest.
+    // The rules the library rests on: request URLs, request bodies and the error paths of DoWebRequest.
     [Collection("cloud")]
     public class RequestRulesTests
     {

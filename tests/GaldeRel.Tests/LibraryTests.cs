@@ -11,9 +11,9 @@ using Xunit;
 
 namespace GaldeRel.Tests
 {
-    // One short test for each job of the library, run against the cloud stand-in.
+    // One short test for each thing the library does, run against the cloud stand-in.
     [Collection("cloud")]
-    public class LibraryJobTests
+    public class LibraryTests
     {
         private readonly CloudFixture _cloud;
         private readonly Connection _con;
@@ -21,7 +21,7 @@ namespace GaldeRel.Tests
         private readonly ImageManager _imgMan = new ImageManager();
         private readonly SharedIPGroupManager _ipMan = new SharedIPGroupManager();
 
-        public LibraryJobTests(CloudFixture cloud)
+        public LibraryTests(CloudFixture cloud)
         {
             _cloud = cloud;
             _con = cloud.Con;
