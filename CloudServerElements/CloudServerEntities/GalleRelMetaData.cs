@@ -5,10 +5,10 @@ namespace Gallerel.CloudServer.Elements.CloudServerEntities
         public string MetaKey { get; set; }
         public string MetaValue { get; set; }
 
-        public GalleRelMetaData(string mk1,string mv1)
+        public GalleRelMetaData(string metaKey,string metaValue)
         {
-            MetaKey = mk1;
-            MetaValue = mv1;
+            MetaKey = metaKey;
+            MetaValue = metaValue;
         }
     }
 }

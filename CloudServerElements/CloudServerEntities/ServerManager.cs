@@ -32,9 +32,7 @@ public class ServerManager : IServers
 
     public DataSet GetServerList(Connection con)
     {
-        DataSet   ds = rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.ListServers, null);
-
-        return ds;
+        return rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.ListServers, null);
     }
 
     public DataSet GetServerListDetails(Connection con)
@@ -98,27 +96,22 @@ public class ServerManager : IServers
 
     public DataSet GetSpecificServerDetail(Connection aCon, Server aServer)
     {
-        DataSet ds = rcm.DoWebRequest(aCon, CloudServerRequests.CloudServerRequestTypes.GetSpecificServerDetail, aServer);
-
-        return ds;
+        return rcm.DoWebRequest(aCon, CloudServerRequests.CloudServerRequestTypes.GetSpecificServerDetail, aServer);
     }
 
     public DataSet CreateServer(Connection con, Server aServer)
     {
-        DataSet ds = rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.CreateServer, aServer);
-
-        return ds;
+        return rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.CreateServer, aServer);
     }
 
     public bool DeleteServer(Connection con, Server aServer)
     {
         try
         {
-            DataSet ds = rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.DeleteServer, aServer);
+            rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.DeleteServer, aServer);
         }
-        catch(System.Exception ex)
+        catch(System.Exception)
         {
-            string   msg = ex.Message.ToString();
             return false;
         }
 
@@ -127,49 +120,49 @@ public class ServerManager : IServers
 
     public bool ResizeServer(Connection con, Server aServer)
     {
-        DataSet ds = rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.ReSizeServer, aServer);
+        rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.ReSizeServer, aServer);
 
         return true;
     }
 
     public bool RevertServerResize(Connection con, Server aServer)
     {
-        DataSet ds = rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.RevertServerResize, aServer);
+        rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.RevertServerResize, aServer);
 
         return true;
     }
 
     public bool ConfirmServerResize(Connection con, Server aServer)
     {
-        DataSet ds = rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.ConfirmServerResize, aServer);
+        rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.ConfirmServerResize, aServer);
 
         return true;
     }
 
     public bool RebuildServer(Connection con, Server aServer)
     {
-        DataSet ds = rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.RebuildServer, aServer);
+        rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.RebuildServer, aServer);
 
         return true;
     }
 
     public bool RebootServerHard(Connection con, Server aServer)
     {
-        DataSet ds = rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.RebootServerHard, aServer);
+        rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.RebootServerHard, aServer);
 
         return true;
     }
 
     public bool RebootServerSoft(Connection con, Server aServer)
     {
-        DataSet ds = rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.RebootServerSoft, aServer);
+        rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.RebootServerSoft, aServer);
 
         return true;
     }
 
     public bool ChangeServerNameAndAdminPassword(Connection con, Server aServer)
     {
-        DataSet ds = rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.ChangeServerPassword, aServer);
+        rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.ChangeServerPassword, aServer);
 
         return true;
     }
@@ -353,12 +346,10 @@ public class ServerManager : IServers
     {
         StorageManager          myAdaptor   = new StorageManager();
         List<string>            serverStorageList = new List<string>();
-        Server                  curServer;
 
         foreach(Server myServer in _serverList)
         {
-            curServer = myServer as Server;
-            ServerValues        curServerValue = new ServerValues(curServer);
+            ServerValues        curServerValue = new ServerValues(myServer);
             serverStorageList.Add(curServerValue.CreateStringForStorage());
         }
 
@@ -433,16 +424,13 @@ public class ServerManager : IServers
         nestedRows = curSvrRow.GetChildRows("server_addresses");
         foreach (DataRow row in nestedRows)
         {
-            string  val1 = row["addresses_Id"].ToString();
             nestedRows2 = row.GetChildRows("addresses_private");
             foreach (DataRow row2 in nestedRows2)
             {
-                string val2 = row2["private_Id"].ToString();
                 DataRow[] nestedRowsA = row2.GetChildRows("private_ip");
                 foreach (DataRow row3 in nestedRowsA)
                 {
-                    string val3 = row3["addr"].ToString();
-                    therows.Add(val3);
+                    therows.Add(row3["addr"].ToString());
                 }
             }
         }
@@ -461,16 +449,13 @@ public class ServerManager : IServers
         nestedRows = curSvrRow.GetChildRows("server_addresses");
         foreach (DataRow row in nestedRows)
         {
-            string val1 = row["addresses_Id"].ToString();
             nestedRows2 = row.GetChildRows("addresses_public");
             foreach (DataRow row2 in nestedRows2)
             {
-                string val2 = row2["public_Id"].ToString();
                 DataRow[] nestedRowsA = row2.GetChildRows("public_ip");
                 foreach (DataRow row3 in nestedRowsA)
                 {
-                    string val3 = row3["addr"].ToString();
-                    therows.Add(val3);
+                    therows.Add(row3["addr"].ToString());
                 }
             }
         }

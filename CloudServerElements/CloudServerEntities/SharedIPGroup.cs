@@ -77,7 +77,6 @@ namespace Gallerel.CloudServer.Elements.CloudServerEntities
             foreach (DataRow drSvrIDs in sharedIPGroupRow.GetChildRows("sharedIpGroup_servers"))
             {
 
-                string s = drSvrIDs["servers_Id"].ToString();
                 foreach (DataRow drSvr in drSvrIDs.GetChildRows("servers_server"))
                 {
 

@@ -130,7 +130,7 @@ namespace Gallerel.CloudServer.Elements.CloudServerEntities
         /// <returns></returns>
         public bool UnshareServer(Connection con, Server aServer)
         {
-            DataSet ds = rcm.DoWebRequest(
+            rcm.DoWebRequest(
                                                                   con, 
                                                                   CloudServerRequests.CloudServerRequestTypes.UnShareIPGroupFromServer,
                                                                   aServer);

@@ -56,8 +56,7 @@ namespace Gallerel.CloudServer.Elements.Common
                 if (string.IsNullOrEmpty(XServerManagementUrl))
                     return null;
                 int startSubStringLoc = XServerManagementUrl.IndexOf(".com/");
-                string tempURL = XServerManagementUrl.Substring(0,startSubStringLoc + 5 );
-                return tempURL; 
+                return XServerManagementUrl.Substring(0,startSubStringLoc + 5 );
             }
         }
        

@@ -96,7 +96,7 @@ public class CreateXMLDocument
         AddAttribute("flavorId", aServer.FlavorId.ToString());
 
         if(String.IsNullOrEmpty(aServer.SharedIPGroupId) == false)
-            AddAttribute("sharedIpGroupId", aServer.SharedIPGroupId.ToString());
+            AddAttribute("sharedIpGroupId", aServer.SharedIPGroupId);
 
         // IF THERE ARE ANY METADATA ITEMS... ADD THEM HERE
         if (aServer.MetaDataList.Count > 0)
@@ -111,9 +111,7 @@ public class CreateXMLDocument
 
     public void BuildReSizeServerRequest(int _flavorId, CloudServerRequests.CloudServerRequestTypes reqType)
     {
-        CloudServerRequests.CloudServerRequestTypes curRequest = reqType;
-
-        switch(curRequest)
+        switch(reqType)
         {
             case CloudServerRequests.CloudServerRequestTypes.ReSizeServer:
                 AddElement("resize");

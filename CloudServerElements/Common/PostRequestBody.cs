@@ -21,8 +21,7 @@ namespace Gallerel.CloudServer.Elements.Common
 
         public PostRequestBody(string xmlRequestBody)
         {
-            byte[] temp;
-            temp = System.Text.Encoding.UTF8.GetBytes(xmlRequestBody);
+            byte[] temp = Encoding.UTF8.GetBytes(xmlRequestBody);
             RequestBody = temp;
             RequestBodyLength = temp.Length;
         }

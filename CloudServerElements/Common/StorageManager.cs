@@ -29,9 +29,8 @@ public class StorageManager
 
             m_IsoStore.DeleteFile(fileName);
         }
-        catch(System.Exception ex)
+        catch(System.Exception)
         {
-            string msg = ex.Message.ToString();
             return false;
         }
 
@@ -45,9 +44,8 @@ public class StorageManager
             m_IsoStream.Close();
             return true;
         }
-        catch(System.Exception ex)
+        catch(System.Exception)
         {
-            string msg = ex.Message.ToString();
             return false;
         }
     }
@@ -85,9 +83,8 @@ public class StorageManager
         {
             m_IsoStream = new IsolatedStorageFileStream(fileName, FileMode.Create, m_IsoStore);
         }
-        catch(System.Exception ex)
+        catch(System.Exception)
         {
-            string msg = ex.Message.ToString();
             return false;
         }
 

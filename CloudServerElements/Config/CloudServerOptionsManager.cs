@@ -84,15 +84,15 @@ namespace Gallerel.CloudServer.Elements.Config
             DataSet rtnds = rcm.DoWebRequest(con, CloudServerRequests.CloudServerRequestTypes.GetCloudServerAPIVersion, null);
             if (rtnds == null) return null;
             if (rtnds.Tables.Contains("version") == false) return null;
-            GallerelVersion rksTempMemory;
+            GallerelVersion curVersion;
             foreach (DataRow dtr in rtnds.Tables["version"].Rows)
             {
-                rksTempMemory = new GallerelVersion();
+                curVersion = new GallerelVersion();
 
-                if (VersionResponseColumnExists(dtr, VersionColNames.id)) rksTempMemory.VersionId = dtr[VersionColNames.id.ToString()].ToString();
-                if (VersionResponseColumnExists(dtr, VersionColNames.status))rksTempMemory.VersionStatus = dtr[VersionColNames.status.ToString()].ToString();
+                if (VersionResponseColumnExists(dtr, VersionColNames.id)) curVersion.VersionId = dtr[VersionColNames.id.ToString()].ToString();
+                if (VersionResponseColumnExists(dtr, VersionColNames.status))curVersion.VersionStatus = dtr[VersionColNames.status.ToString()].ToString();
                 
-                rtnList.Add(rksTempMemory);
+                rtnList.Add(curVersion);
             }
             return rtnList;
         }
