@@ -536,9 +536,8 @@ namespace Gallerel.GaldeRel
 
                 EventLog.WriteEntry(_eventLog, _eventText, _eventType, _eventId);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                string exceptMessage = exc.Message;
             }
         }
 
@@ -744,17 +743,17 @@ namespace Gallerel.GaldeRel
             if (!dsImages.Tables.Contains("image"))
                 return;
 
-            GallerelImage rsImg;
+            GallerelImage curImage;
             lock (dsImagesLock)
             {
                 List<GallerelImage> tmpImages = new List<GallerelImage>();
 
                 foreach (DataRow image in dsImages.Tables["image"].Rows)
                 {
-                    rsImg = imgMan.LoadImageValues(image);
-                    if (rsImg.Name.Contains("Windows") || !string.IsNullOrEmpty(rsImg.Created))
+                    curImage = imgMan.LoadImageValues(image);
+                    if (curImage.Name.Contains("Windows") || !string.IsNullOrEmpty(curImage.Created))
                     {
-                        tmpImages.Add(rsImg);
+                        tmpImages.Add(curImage);
                     }
                 }
                 GalleRelImages = tmpImages;
@@ -1070,11 +1069,11 @@ namespace Gallerel.GaldeRel
 
         private int RetrieveGallerelImageIdFromGallerelImagesList(string item2Match)
         {
-            foreach (GallerelImage rsImage in GalleRelImages)
+            foreach (GallerelImage curImage in GalleRelImages)
             {
-                if (rsImage.Name.Equals(item2Match))
+                if (curImage.Name.Equals(item2Match))
                 {
-                    return Convert.ToInt32(rsImage.ImageId);
+                    return Convert.ToInt32(curImage.ImageId);
                 }
             }
             return 0;
@@ -1403,7 +1402,6 @@ namespace Gallerel.GaldeRel
                 return;
             }
             Servers2Reboot.Clear();
-            Server srvr = new Server();
 
             foreach (Server s in dgServersMain.SelectedItems)
             {
@@ -1436,8 +1434,8 @@ namespace Gallerel.GaldeRel
         
         private void RebootServConfirm_Click(object sender, RoutedEventArgs e)
         {
-            string rslt = "Server Reboot Successful" + Environment.NewLine; ;
-            string failed = "Server Reboot Failure" + Environment.NewLine; ;
+            string rslt = "Server Reboot Successful" + Environment.NewLine;
+            string failed = "Server Reboot Failure" + Environment.NewLine;
             bool failure = false;
             if (Servers2Reboot.Count == 0)
             {
@@ -1594,8 +1592,7 @@ namespace Gallerel.GaldeRel
 
             this.Cursor = Cursors.Wait;
             //  We need to kick off a create server sequence.. check Status, if active, ServerList.Add()
-            DataSet rslt2;
-            rslt2 = svrMan.CreateServer(con, newServer);
+            DataSet rslt2 = svrMan.CreateServer(con, newServer);
             this.Cursor = Cursors.Arrow;
             string m2 = "Create Server Sequence Initiated";
             if (con.ReturnStatusCode != HttpStatusCode.OK)
@@ -1721,7 +1718,6 @@ namespace Gallerel.GaldeRel
                 return;
             }
             Servers2Delete.Clear();
-            Server srvr = new Server();
             foreach (Server s in dgServersMain.SelectedItems)
             {
                 Servers2Delete.Add(s);
@@ -1738,8 +1734,8 @@ namespace Gallerel.GaldeRel
 
         private void DeleteServConfirm_Click(object sender, RoutedEventArgs e)
         {
-            string rslt = "Server Deletion Successful" + Environment.NewLine;;
-            string failed = "Server Deletion Failure" + Environment.NewLine; ;
+            string rslt = "Server Deletion Successful" + Environment.NewLine;
+            string failed = "Server Deletion Failure" + Environment.NewLine;
             bool failure = false;
             if (Servers2Delete.Count == 0)
             {
@@ -2260,15 +2256,15 @@ namespace Gallerel.GaldeRel
                 GalleRelImages2Delete.Add(img);
             }
 
-            foreach (GallerelImage rsImg in GalleRelImages)
+            foreach (GallerelImage curImage in GalleRelImages)
             {
-                if (rsImg.RowSelected)
+                if (curImage.RowSelected)
                 {
                     // add only if its not already there...
-                    GallerelImage rsImage = GalleRelImages2Delete.Find(m => m.ImageId.Equals(rsImg.ImageId));
-                    if (rsImage == null)
+                    GallerelImage foundImage = GalleRelImages2Delete.Find(m => m.ImageId.Equals(curImage.ImageId));
+                    if (foundImage == null)
                     {
-                        GalleRelImages2Delete.Add(rsImg);
+                        GalleRelImages2Delete.Add(curImage);
                     }
                 }
             }
@@ -2314,8 +2310,7 @@ namespace Gallerel.GaldeRel
                 MessageBox.Show("You Must select a Server to copy.", "Missing Server Selection", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return;
             }
-            Server srvrNewImageSource = new Server();
-            srvrNewImageSource = RetrieveServerFromImageServerList(cmbImageServerList.SelectedItem.ToString());
+            Server srvrNewImageSource = RetrieveServerFromImageServerList(cmbImageServerList.SelectedItem.ToString());
             srvrNewImageSource.ImageName = txtImageName.Text;
             try
             { 
@@ -2332,7 +2327,7 @@ namespace Gallerel.GaldeRel
             }
             catch (Exception exc)
             {
-                string m = "Unable to Create Image." + Environment.NewLine + " Message: " + exc.Message.ToString();
+                string m = "Unable to Create Image." + Environment.NewLine + " Message: " + exc.Message;
                 MessageBox.Show(m, "Response from Create Image", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
